@@ -194,7 +194,7 @@ namespace SQLiteMaintenance.Lib
         {
             DataTable Table = new DataTable();
 
-            using (SQLiteCommand cmd = new SQLiteCommand(_con))
+            using (SQLiteCommand cmd = new SQLiteCommand(_strSQL, _con))
             {
                 if (strSQL != null && strSQL != "")
                 {
