@@ -27,9 +27,9 @@ namespace SQLiteMaintenance.Tests
         }
 
         //テーブル items (name) を作って開いたClsDbSqlを返す
-        private ClsDbSql OpenItems(string strSQL = "")
+        private ClsDbSql OpenItems()
         {
-            ClsDbSql db = new ClsDbSql(Conn("items.db"), strSQL);
+            ClsDbSql db = new ClsDbSql(Conn("items.db"));
             db.Open();
             db.UPDATE("CREATE TABLE IF NOT EXISTS items (name TEXT)");
             return db;
@@ -59,7 +59,7 @@ namespace SQLiteMaintenance.Tests
         [Fact]
         public void Read()
         {
-            using (ClsDbSql db = OpenItems("SELECT name FROM items"))
+            using (ClsDbSql db = OpenItems())
             {
                 db.UPDATE("INSERT INTO items VALUES ('a')");
                 db.Set("SELECT name FROM items");
