@@ -174,17 +174,21 @@ namespace SQLiteMaintenance.Lib
 
             DataTable Table = new DataTable();
 
+            SQLiteDataAdapter sqliteAdapter = new SQLiteDataAdapter(cmd);
+
             try
             {
-                SQLiteDataAdapter sqliteAdapter = new SQLiteDataAdapter(cmd);
                 sqliteAdapter.Fill(Table);
-                cmd.Dispose();
-                sqliteAdapter.Dispose();
 
             }
             catch
             {
                 throw;
+            }
+            finally
+            {
+                cmd.Dispose();
+                sqliteAdapter.Dispose();
             }
 
             return Table;
@@ -201,15 +205,19 @@ namespace SQLiteMaintenance.Lib
                     cmd.CommandText = strSQL;
                 }
 
+                SQLiteDataAdapter sqliteAdapter = new SQLiteDataAdapter(cmd);
+
                 try
                 {
-                    SQLiteDataAdapter sqliteAdapter = new SQLiteDataAdapter(cmd);
                     sqliteAdapter.Fill(Table);
-                    sqliteAdapter.Dispose();
                 }
                 catch
                 {
                     throw;
+                }
+                finally
+                {
+                    sqliteAdapter.Dispose();
                 }
             }
 
